@@ -420,8 +420,8 @@ namespace SydaDor.eMES.DLLService
             try
             {
                 DBDateTime dbDateTime = FormatHelper.GetNowDBDateTime(DataProvider);
-                // Formatted with the current culture, so the text depends on the station's locale.
-                oDateTime = dbDateTime.DateTime.ToString();
+                // yyyy/MM/dd HH:mm:ss whatever the station's locale.
+                oDateTime = dbDateTime.DateTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -444,9 +444,9 @@ namespace SydaDor.eMES.DLLService
             try
             {
                 DBDateTime dbDateTime = FormatHelper.GetNowDBDateTime(DataProvider);
-                // The two integers are joined with no padding. For example, date 20240105 and time
-                // 93005 give "2024010593005", because a time before 10:00 loses its leading zero.
-                oDateTime = dbDateTime.DBDate.ToString() + dbDateTime.DBTime.ToString();
+                // The time is padded to six digits, so date 20240105 and time 93005 give
+                // "20240105093005".
+                oDateTime = dbDateTime.DBDate.ToString() + dbDateTime.DBTime.ToString("000000");
             }
             catch (Exception ex)
             {

@@ -418,9 +418,8 @@ namespace SydaDor.eMES.DLLService
             try
             {
                 DBDateTime dbDateTime = FormatHelper.GetNowDBDateTime(this.DataProvider);                            
-                // Uses the current culture's default DateTime format, so the text depends on the
-                // machine's regional settings.
-                oDateTime = dbDateTime.DateTime.ToString();
+                // yyyy/MM/dd HH:mm:ss whatever the station's locale.
+                oDateTime = dbDateTime.DateTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 return result;
             }
             catch (Exception e)
@@ -448,9 +447,9 @@ namespace SydaDor.eMES.DLLService
             try
             {
                 DBDateTime dbDateTime = FormatHelper.GetNowDBDateTime(this.DataProvider);
-                // Concatenates the numeric date and time, so a time with a leading zero loses it;
-                // for example date 20240105 and time 93005 give "2024010593005", not 14 digits.
-                oDateTime = dbDateTime.DBDate.ToString() + dbDateTime.DBTime.ToString();
+                // The time is padded to six digits, so date 20240105 and time 93005 give
+                // "20240105093005".
+                oDateTime = dbDateTime.DBDate.ToString() + dbDateTime.DBTime.ToString("000000");
               
                 return result;
             }
