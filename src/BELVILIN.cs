@@ -537,7 +537,7 @@ namespace SydaDor.eMES.DLLService
             if (flag && sn != null && sn.Trim() != "")
             {
                 // The helper receives no password, so login is not checked again here.
-                flag = m_MESHelper.CheckRoutePassed(userName, resource, out oMsg);
+                flag = m_MESHelper.CheckRoutePassed(sn, resource, out oMsg);
                 if (flag)
                 {
                     ImagePath =  LocalService.ReadIni("UInfo", "ImagePath", iniPathfile);
@@ -553,8 +553,8 @@ namespace SydaDor.eMES.DLLService
         }
 
         /// <summary>
-        /// Pass is copied into pay and then cleared, so later code reads only pay. Records PASS or
-        /// NG against the SN found for this CPUID.
+        /// Pass is copied into pay and then cleared, so later code reads only pay. Records OK or NG
+        /// against the SN found for this CPUID; an NG carries "NG" as its error text.
         /// </summary>
         public bool SaveDataByCPUID(string CPUID, bool Pass, out string oMsg)
         {
@@ -599,11 +599,11 @@ namespace SydaDor.eMES.DLLService
             {
                 if (pay)
                 {
-                    flag = m_MESHelper.SetMobileData(sn, resource, userName, "PASS", "", out oMsg);
+                    flag = m_MESHelper.SetMobileData(sn, resource, userName, "OK", "", out oMsg);
                 }
                 else
                 {
-                    flag = m_MESHelper.SetMobileData(sn, resource, userName, "NG", "", out oMsg);
+                    flag = m_MESHelper.SetMobileData(sn, resource, userName, "NG", "NG", out oMsg);
                 }
 
             }

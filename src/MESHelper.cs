@@ -2073,9 +2073,10 @@ namespace SydaDor.eMES.DLLService
                         }
                     }
                 }
-                // The plain path runs when no route control was found, or when the ID-translate
-                // flag is set. It posts GOOD or SMTNG on the current card in its own transaction.
-                if (!result || strOPActivity[1].Equals('1')) //work assign
+                // The plain path runs when no route control was found, or when the ID-translate or
+                // the testing flag is set. It posts GOOD or SMTNG on the current card in its own
+                // transaction.
+                if (!result || strOPActivity[1].Equals('1') || strOPActivity[2].Equals('1')) //work assign
                 {
                     if (FunLib.CleanString(iResult).ToUpper().Equals("OK"))
                     {
@@ -2901,8 +2902,8 @@ namespace SydaDor.eMES.DLLService
                     }
                 }
                 // Same plain GOOD/NG path as in the other overload, reached without route control
-                // or with the ID-translate flag set.
-                if (!result || strOPActivity[1].Equals('1')) //work assign
+                // or with the ID-translate or the testing flag set.
+                if (!result || strOPActivity[1].Equals('1') || strOPActivity[2].Equals('1')) //work assign
                 {
                     if (FunLib.CleanString(iResult).ToUpper().Equals("OK"))
                     {
