@@ -24,6 +24,7 @@ if ! mariadb-admin --socket="$SOCK" ping >/dev/null 2>&1; then
         mariadb-admin --socket="$SOCK" ping >/dev/null 2>&1 && break
         sleep 1
     done
+    mariadb-admin --socket="$SOCK" ping >/dev/null 2>&1 || { cat "$DATA/mysqld.log"; exit 1; }
 fi
 mariadb --socket="$SOCK" <<SQL
 DROP DATABASE IF EXISTS MES;
