@@ -35,6 +35,8 @@ namespace DLLService.Tests
             Exec("insert into tblvendor (vendorcode, imei) values ('DemoVendor1', 'IMEI-A')",
                 "insert into tblsimlock (imei) values ('IMEI-A')", "insert into tblsimlock (imei) values ('IMEI-B')");
             string message;
+            Assert.True(Station(name).GetDemoInfo("2", out message));
+            Assert.Equal("IMEI-A|IMEI-B", Query("select imei from tblsimlock order by imei"));
             Assert.True(Station(name).GetDemoInfo("3", out message));
             Assert.Equal("IMEI-B", Query("select imei from tblsimlock"));
         }
