@@ -117,7 +117,7 @@ namespace SydaDor.eMES.DataCollect
         {
             Messages messages = new Messages();
             ItemRoute2OP operation;
-            string error = CheckRoute(args, out operation);
+            string error = CheckRoute(args, GetSimulation(args), out operation);
             if (error != null)
             {
                 messages.Add(new Message(MessageType.Error, error));
@@ -128,12 +128,12 @@ namespace SydaDor.eMES.DataCollect
         /// <summary>
         /// The route rule: the resource's operation is on the card's route and is its next
         /// operation, and a GOOD card is not collected at the same operation again. Returns the
-        /// refusal's key, or null with the operation on the route.
+        /// refusal's key, or null with the operation on the route. The simulation is the card's
+        /// state as GetSimulation gives it.
         /// </summary>
-        public string CheckRoute(ActionEventArgs args, out ItemRoute2OP operation)
+        public string CheckRoute(ActionEventArgs args, Simulation simulation, out ItemRoute2OP operation)
         {
             operation = null;
-            Simulation simulation = GetSimulation(args);
             if (simulation == null)
             {
                 return "$CS_ID_Has_No_Simulation";

@@ -72,14 +72,14 @@ namespace SydaDor.eMES.DataCollect.Action
             try
             {
                 ActionOnLineHelper onLineHelper = new ActionOnLineHelper(DataProvider);
+                Simulation simulation = onLineHelper.GetSimulation(args);
                 ItemRoute2OP operation;
-                string error = onLineHelper.CheckRoute(args, out operation);
+                string error = onLineHelper.CheckRoute(args, simulation, out operation);
                 if (error != null)
                 {
                     messages.Add(new Message(MessageType.Error, error));
                     return messages;
                 }
-                Simulation simulation = onLineHelper.GetSimulation(args);
                 DBDateTime dbDateTime = FormatHelper.GetNowDBDateTime(DataProvider);
                 Collect(simulation, operation, args);
                 simulation.OPCode = operation.OPCode;
