@@ -230,15 +230,20 @@ namespace SydaDor.eMES.Common.DomainDataProvider
                 ArrayList rows = new ArrayList();
                 using (DbDataReader reader = command.ExecuteReader())
                 {
+                    FieldInfo[] fields = DomainObjectUtility.GetMappedFields(type);
+                    int[] ordinals = new int[fields.Length];
+                    for (int i = 0; i < fields.Length; i++)
+                    {
+                        ordinals[i] = FindColumn(reader, DomainObjectUtility.GetFieldMap(fields[i]).FieldName);
+                    }
                     while (reader.Read())
                     {
                         object row = Activator.CreateInstance(type);
-                        foreach (FieldInfo field in DomainObjectUtility.GetMappedFields(type))
+                        for (int i = 0; i < fields.Length; i++)
                         {
-                            int ordinal = FindColumn(reader, DomainObjectUtility.GetFieldMap(field).FieldName);
-                            if (ordinal >= 0)
+                            if (ordinals[i] >= 0)
                             {
-                                field.SetValue(row, ToFieldValue(reader.GetValue(ordinal), field.FieldType));
+                                fields[i].SetValue(row, ToFieldValue(reader.GetValue(ordinals[i]), fields[i].FieldType));
                             }
                         }
                         rows.Add(row);
