@@ -501,7 +501,7 @@ namespace SydaDor.eMES.DLLService
             bool flag = true;
             // Wrapping the query in an outer select is needed because rownum is applied before
             // ORDER BY at the same query level. Filtering outside keeps the newest row.
-            string strSqlSN = string.Format(@"select * from (select sn  from tblqcn where filename ='{0}' order by mdate desc,mtime desc)  where rownum =1", EscapeSql(CPUID));
+            string strSqlSN = string.Format(@"select * from (select sn  from tblqcn where filename ='{0}' order by mdate desc,mtime desc)  where rownum =1", EscapeSql(CPUID == null ? null : CPUID.Trim().ToUpper()));
             string sn = "";
 
             
@@ -570,7 +570,7 @@ namespace SydaDor.eMES.DLLService
             string pwd = LocalService.ReadIni("UInfo", "pwd", iniPathfile);
             string resource = LocalService.ReadIni("UInfo", "resource", iniPathfile);
 
-            string strSqlSN = string.Format(@"select * from (select sn  from tblqcn where filename ='{0}' order by mdate desc,mtime desc)  where rownum =1", EscapeSql(CPUID));
+            string strSqlSN = string.Format(@"select * from (select sn  from tblqcn where filename ='{0}' order by mdate desc,mtime desc)  where rownum =1", EscapeSql(CPUID == null ? null : CPUID.Trim().ToUpper()));
             string sn = "";
                        
             try

@@ -180,6 +180,7 @@ namespace DLLService.Tests
             string imagePath, message;
             Assert.True(new BELVILIN().CheckCPUID("CPU1", out imagePath, out message));
             Assert.Equal("IMG01", imagePath);
+            Assert.True(new BELVILIN().CheckCPUID(" cpu1 ", out imagePath, out message));
             WriteIni("OP1", "PWD1", "RES20");
             Assert.False(new BELVILIN().CheckCPUID("CPU1", out imagePath, out message));
             Assert.Equal("CS_Operation_Not_Next_Operation", message);
@@ -197,7 +198,7 @@ namespace DLLService.Tests
             Assert.True(new BELVILIN().SaveDataByCPUID("CPU1", false, out message));
             Assert.Equal("OP10|NG|OP10|RES10|OP1|7", Card());
             Assert.Equal("NG|E01", Query("select tsmemo from tblts") + "|" + Query("select ecode from tbltserrorcode"));
-            Assert.True(new BELVILIN().SaveDataByCPUID("CPU1", true, out message));
+            Assert.True(new BELVILIN().SaveDataByCPUID(" cpu1 ", true, out message));
             Assert.Equal("OP10|GOOD|OP20|RES10|OP1|7", Card());
         }
     }
