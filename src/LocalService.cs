@@ -21,7 +21,7 @@ namespace SydaDor.eMES.DLLService
         /// <param name="Key">键</param>
         /// <param name="Value">值</param>
         [DllImport("kernel32")]
-        public static extern long WritePrivateProfileString(string Section, string Key, string Value, string FilePath);
+        public static extern int WritePrivateProfileString(string Section, string Key, string Value, string FilePath);
 
         /// <summary>
         /// 读出INI文件

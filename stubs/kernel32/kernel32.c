@@ -105,7 +105,7 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
  * Sets the key in the section, adding either when missing. A NULL value deletes the key, a NULL
  * key the whole section. Returns nonzero on success.
  */
-long WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file)
+int WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file)
 {
     static char lines[MAX_LINES][MAX_LINE];
     char copy[MAX_LINE], path[4096];
