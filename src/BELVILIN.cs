@@ -202,7 +202,7 @@ namespace SydaDor.eMES.DLLService
             finally
             {
                 (DataProvider as SQLDomainDataProvider).PersistBroker.CloseConnection();
-                (DataProvider as SQLDomainDataProvider).PersistBroker.AutoCloseConnection = false;
+                (DataProvider as SQLDomainDataProvider).PersistBroker.AutoCloseConnection = true;
             }
         }
 

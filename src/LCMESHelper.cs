@@ -195,7 +195,7 @@ namespace SydaDor.eMES.DLLService
             {
                 ((SQLDomainDataProvider)this.DataProvider).PersistBroker.CloseConnection();
 
-                ((SQLDomainDataProvider)this.DataProvider).PersistBroker.AutoCloseConnection = false;
+                ((SQLDomainDataProvider)this.DataProvider).PersistBroker.AutoCloseConnection = true;
             }
         }
 
