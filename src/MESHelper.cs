@@ -277,9 +277,8 @@ namespace SydaDor.eMES.DLLService
             }
             catch (Exception ex)
             {
-                // The outer catch does not call DisposeConn. If an exception escapes after the
-                // facades are created, the connection is left as it is.
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }         
         }
@@ -458,6 +457,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
@@ -555,6 +555,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 oWIFI = string.Empty; 
                 oBT = string.Empty;
                 oCode1 = string.Empty;
@@ -668,6 +669,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage=ex.Message.Replace('$',' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
@@ -809,6 +811,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
@@ -1080,6 +1083,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 oIMEI1 = string.Empty;
                 oIMEI2 = string.Empty;
                 oMEID = string.Empty;
@@ -1161,6 +1165,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
@@ -1255,6 +1260,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
 
                 oWIFI = string.Empty;
                 oBT = string.Empty;
@@ -1336,6 +1342,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
@@ -1862,6 +1869,7 @@ namespace SydaDor.eMES.DLLService
                             }
                             catch (Exception ex)
                             {
+                                ((IDomainTransaction)DataProvider).RollbackTransaction();
                                 oErrMessage = ex.Message;
                                 DisposeConn();
                                 return false;
@@ -2170,6 +2178,7 @@ namespace SydaDor.eMES.DLLService
                             if (ngProductInfo.LastSimulation == null)
                             {
                                 oErrMessage = "SN_NO_Simulation_Records";
+                                ((IDomainTransaction)DataProvider).RollbackTransaction();
                                 DisposeConn();
                                 return false;
                             }
@@ -2239,6 +2248,7 @@ namespace SydaDor.eMES.DLLService
                         }
                         catch (Exception ex)
                         {
+                            ((IDomainTransaction)DataProvider).RollbackTransaction();
                             oErrMessage = ex.Message;
                             DisposeConn();
                             return false;
@@ -2251,6 +2261,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
@@ -2713,6 +2724,7 @@ namespace SydaDor.eMES.DLLService
                             }
                             catch (Exception ex)
                             {
+                                ((IDomainTransaction)DataProvider).RollbackTransaction();
                                 oErrMessage = ex.Message;
                                 DisposeConn();
                                 return false;
@@ -2987,6 +2999,7 @@ namespace SydaDor.eMES.DLLService
                             if (ngProductInfo.LastSimulation == null)
                             {
                                 oErrMessage = "SN_NO_Simulation_Records";
+                                ((IDomainTransaction)DataProvider).RollbackTransaction();
                                 DisposeConn();
                                 return false;
                             }
@@ -3047,6 +3060,7 @@ namespace SydaDor.eMES.DLLService
                         }
                         catch (Exception ex)
                         {
+                            ((IDomainTransaction)DataProvider).RollbackTransaction();
                             oErrMessage = ex.Message;
                             DisposeConn();
                             return false;
@@ -3059,6 +3073,7 @@ namespace SydaDor.eMES.DLLService
             catch (Exception ex)
             {
                 oErrMessage = ex.Message.Replace('$', ' ').Trim();
+                DisposeConn();
                 return false;
             }
         }
