@@ -152,7 +152,7 @@ namespace SydaDor.eMES.DLLService
                 this.DataProvider.CommitTransaction();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this.DataProvider.RollbackTransaction();
              
@@ -186,7 +186,7 @@ namespace SydaDor.eMES.DLLService
                 this.DataProvider.CommitTransaction();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this.DataProvider.RollbackTransaction();
                 return false;
@@ -210,7 +210,7 @@ namespace SydaDor.eMES.DLLService
             DomainObjectUtility.GetDomainObjectFieldsString(typeof(SimLockDomain)), vendorcode);
 
             // Only the first matching row is used; no match gives null.
-            object[] objs = (object[]) this.DataProvider.CustomQuery(typeof(SimLockDomain), new SQLCondition(sql));
+            object[] objs = this.DataProvider.CustomQuery(typeof(SimLockDomain), new SQLCondition(sql));
 
             if (objs != null && objs.Length > 0)
             {
@@ -277,7 +277,7 @@ namespace SydaDor.eMES.DLLService
                 this.DataProvider.CommitTransaction();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this.DataProvider.RollbackTransaction();
                 return false;

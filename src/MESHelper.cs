@@ -379,7 +379,7 @@ namespace SydaDor.eMES.DLLService
                     {
                         // ItemCode and RouteCode come from the unit's last simulation, so the
                         // OPControl read is the one configured on the unit's current route.
-                        object objItemRoute2Operation = itemFacade.GetItemRoute2Operation(((Simulation)productInfo.LastSimulation).ItemCode.ToUpper(),((Simulation)productInfo.LastSimulation).RouteCode.ToUpper(), strResCodeOPCode);
+                        object objItemRoute2Operation = itemFacade.GetItemRoute2Operation(productInfo.LastSimulation.ItemCode.ToUpper(),productInfo.LastSimulation.RouteCode.ToUpper(), strResCodeOPCode);
 
                         if (objItemRoute2Operation == null)
                         {
@@ -392,7 +392,7 @@ namespace SydaDor.eMES.DLLService
                     }
                     catch (Exception)
                     {
-                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                        DataProvider.RollbackTransaction();
                         oErrMessage = "OPCode_Mapping_ItemRoute_Wrong ";
                         DisposeConn();
                         return false;
@@ -410,10 +410,10 @@ namespace SydaDor.eMES.DLLService
                         // its latest repair record is still in the new state. In that case the
                         // route check is skipped and true is returned.
                         if (productInfo!=null && productInfo.LastSimulation != null 
-                            && ((Simulation)productInfo.LastSimulation).ProductStatus == "NG" 
-                            && baseMaintain.GetOperation2Resource(((Simulation)productInfo.LastSimulation).OPCode, iResCode.Trim().ToUpper()) != null)
+                            && productInfo.LastSimulation.ProductStatus == "NG" 
+                            && baseMaintain.GetOperation2Resource(productInfo.LastSimulation.OPCode, iResCode.Trim().ToUpper()) != null)
                         {
-                            lastTSRecord = (Domain.TS.TS)tSFacade.GetCardLastTSRecord(((Simulation)productInfo.LastSimulation).RunningCard);
+                            lastTSRecord = (Domain.TS.TS)tSFacade.GetCardLastTSRecord(productInfo.LastSimulation.RunningCard);
 
                             if (lastTSRecord != null && lastTSRecord.TSStatus == "tsstatus_new")
                             {
@@ -430,7 +430,7 @@ namespace SydaDor.eMES.DLLService
                 // The route check is run as a GOOD action on the unit's running card with "DLL" as
                 // the operator. Only the result is used; this call writes nothing itself.
                 Messages messages = OnLineHelper.CheckID(
-                    new ActionEventArgs("GOOD", ((Simulation)productInfo.LastSimulation).RunningCard, "DLL", iResCode.Trim().ToUpper(), productInfo));
+                    new ActionEventArgs("GOOD", productInfo.LastSimulation.RunningCard, "DLL", iResCode.Trim().ToUpper(), productInfo));
 
                 if (messages.IsSuccess())
                 {
@@ -994,7 +994,7 @@ namespace SydaDor.eMES.DLLService
                     }
                     else
                     {
-                        ((IDomainTransaction)DataProvider).BeginTransaction();
+                        DataProvider.BeginTransaction();
                         try
                         {
                             
@@ -1045,11 +1045,11 @@ namespace SydaDor.eMES.DLLService
                             ThisMO2IMEI.Mtime=dbDateTime.DBTime;
                             MoFacade.UpdateMO2IMEI(ThisMO2IMEI);
 
-                            ((IDomainTransaction)DataProvider).CommitTransaction();
+                            DataProvider.CommitTransaction();
                         }
                         catch
                         {
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             oErrMessage = "MO2IMEI_Assign_Fail";
                             DisposeConn();
                             return false;
@@ -1489,7 +1489,7 @@ namespace SydaDor.eMES.DLLService
                 object[] _ngsScarp = null;
                 if (FunLib.CleanString(iResult.ToUpper()).Equals("NG"))
                 {
-                    string _ModelCode = ((Simulation)productInfo.LastSimulation).ModelCode;
+                    string _ModelCode = productInfo.LastSimulation.ModelCode;
                     bool _result = false;
                     // The codes must also belong to an error code group for the unit's model. The
                     // resulting group pairs are passed to the NG action later.
@@ -1517,8 +1517,8 @@ namespace SydaDor.eMES.DLLService
                     // OPControl of the station's operation on the unit's route selects the path. A
                     // missing mapping, an empty OPControl or a lookup exception leaves result
                     // false, which sends the unit to the plain GOOD/NG path at the end.
-                    object objTraveler = itemFacade.GetItemRoute2Operation(((Simulation)productInfo.LastSimulation).ItemCode.ToUpper(),
-                        ((Simulation)productInfo.LastSimulation).RouteCode.ToUpper(), ThisResCodeOPCode);
+                    object objTraveler = itemFacade.GetItemRoute2Operation(productInfo.LastSimulation.ItemCode.ToUpper(),
+                        productInfo.LastSimulation.RouteCode.ToUpper(), ThisResCodeOPCode);
 
                     if (objTraveler != null && !string.IsNullOrEmpty((objTraveler as SydaDor.eMES.Domain.MOModel.ItemRoute2OP).OPControl))
                     {
@@ -1559,14 +1559,14 @@ namespace SydaDor.eMES.DLLService
                             // from one record.
                             if (((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation != null)
                             {
-                                object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode, tSN);
+                                object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode, tSN);
                                 // The unit must have an IMEI in its work order. When a transfer
                                 // row already exists for that IMEI, it must point at this card, so
                                 // one IMEI cannot move to a second card.
                                 if (objIMEI != null)
                                 {
                                     _iMEI = (objIMEI as MO2IMEI).IMEI1;
-                                    object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode);
+                                    object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode);
                                     if (objTransfer != null)
                                     {
                                         if (!(objTransfer as OnWIPCardTransfer).TranslateCard.Equals(tSN))
@@ -1583,8 +1583,8 @@ namespace SydaDor.eMES.DLLService
                                     DisposeConn();
                                     return false;
                                 }
-                                HisMo = ((Simulation)productInfo.LastSimulation).MOCode;
-                                StnMo = ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode;
+                                HisMo = productInfo.LastSimulation.MOCode;
+                                StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
                                 if (string.Compare(HisMo, StnMo, true) == 0)
                                 {
                                     bMerge = true;
@@ -1593,7 +1593,7 @@ namespace SydaDor.eMES.DLLService
                                 {
                                     bMerge = false;
                                 }
-                                liRunningcardSequence = (int)((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).RunningCardSequence;
+                                liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
                             }
                             
                             //创建OnWIPTransfer
@@ -1602,18 +1602,18 @@ namespace SydaDor.eMES.DLLService
                             // used, so the convert action sees a defined next step.
                             if (string.IsNullOrEmpty(productInfo.LastSimulation.NextOPCode) || string.IsNullOrEmpty(productInfo.LastSimulation.NextRouteCode))
                             {
-                                productInfo.LastSimulation.NextOPCode = ((Simulation)productInfo.LastSimulation).OPCode;
-                                productInfo.LastSimulation.NextRouteCode = ((Simulation)productInfo.LastSimulation).RouteCode;
+                                productInfo.LastSimulation.NextOPCode = productInfo.LastSimulation.OPCode;
+                                productInfo.LastSimulation.NextRouteCode = productInfo.LastSimulation.RouteCode;
 
                             }
                             // The status is captured before conversion and written back onto the
                             // reread simulation. The GOOD or NG action then judges the unit by its
                             // status before the convert.
-                            string tempStatus = ((Simulation)productInfo.LastSimulation).ProductStatus;
+                            string tempStatus = productInfo.LastSimulation.ProductStatus;
                             //参考ConvertCard
                             ConvertCardActionEventArgs tempData = new ConvertCardActionEventArgs("CONVERT",
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
+                                productInfo.LastSimulation.RunningCard,
+                                productInfo.LastSimulation.RunningCard,
                                 iOperator.ToUpper(),
                                 iResCode.ToUpper(),
                                 productInfo,
@@ -1630,14 +1630,14 @@ namespace SydaDor.eMES.DLLService
                             {
                                 if (messages.IsSuccess())
                                 {
-                                    ((IDomainTransaction)DataProvider).BeginTransaction();
+                                    DataProvider.BeginTransaction();
                                     //IDMERGE ，DLL 做过NG 不能在提交OK资料问题的处理
-                                    if (((Simulation)productInfo.LastSimulation).OPCode == ThisResCodeOPCode&&
+                                    if (productInfo.LastSimulation.OPCode == ThisResCodeOPCode&&
                                         FunLib.CleanString(iResult.ToUpper()).Equals("OK") &&
-                                        ((Simulation)productInfo.LastSimulation).ProductStatus.Equals("GOOD"))
+                                        productInfo.LastSimulation.ProductStatus.Equals("GOOD"))
                                     {
                                         oErrMessage = ("CS_RepeatCollect_OnOneOP  CS_Param_ID :") + tSN;
-                                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                        DataProvider.RollbackTransaction();
                                         DisposeConn();
                                         return false;
                                     }
@@ -1648,7 +1648,7 @@ namespace SydaDor.eMES.DLLService
                                     messages.AddMessages(iAction.Execute(tempData));
                                     if (!messages.IsSuccess())
                                     {
-                                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                        DataProvider.RollbackTransaction();
                                         if (messages.Objects(0) != null)
                                         {
                                             try
@@ -1698,7 +1698,7 @@ namespace SydaDor.eMES.DLLService
                                         if (productInfo.LastSimulation == null)
                                         {
                                             oErrMessage = "SN_NO_Simulation_Records";
-                                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                            DataProvider.RollbackTransaction();
                                             DisposeConn();
                                             return false;
                                         }
@@ -1707,18 +1707,18 @@ namespace SydaDor.eMES.DLLService
                                             messages = OnLineHelper.GetIDInfo(tSN);
                                             actionCheckStatus.ProductInfo = productInfo;
                                             IAction iActionGood = new ActionFactory(DataProvider).CreateAction("GOOD");
-                                            ((Simulation)productInfo.LastSimulation).ProductStatus = tempStatus;
+                                            productInfo.LastSimulation.ProductStatus = tempStatus;
                                             messages.AddMessages(((IActionWithStatus)iActionGood).Execute(
                                             new ActionEventArgs("GOOD", tSN, FunLib.CleanString(iOperator.ToUpper()), FunLib.CleanString(iResCode.ToUpper()), productInfo), actionCheckStatus));
                                             if (messages.IsSuccess())
                                             {
-                                                ((IDomainTransaction)DataProvider).CommitTransaction();
+                                                DataProvider.CommitTransaction();
                                                 DisposeConn();
                                                 return true;
                                             }
                                             else
                                             {
-                                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                                DataProvider.RollbackTransaction();
                                                 if (messages.Objects(0) != null)
                                                 {
                                                     try
@@ -1760,7 +1760,6 @@ namespace SydaDor.eMES.DLLService
                                     if (FunLib.CleanString(iResult).ToUpper().Equals("NG"))
                                     {
                                         //NG
-                                        OleExec clx = new OleExec(DataProvider);
                                         OnLineHelper = new ActionOnLineHelper(DataProvider);
                                         messages = OnLineHelper.GetIDInfo(tSN);
                                         ProductInfo ngProductInfo = (ProductInfo)((object[])messages.GetData().Values)[0];
@@ -1768,7 +1767,7 @@ namespace SydaDor.eMES.DLLService
                                         if (ngProductInfo.LastSimulation == null)
                                         {
                                             oErrMessage = "SN_NO_Simulation_Records";
-                                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                            DataProvider.RollbackTransaction();
                                             DisposeConn();
                                             return false;
                                         }
@@ -1776,19 +1775,19 @@ namespace SydaDor.eMES.DLLService
                                         {
                                             messages = OnLineHelper.GetIDInfo(tSN);
                                             IAction iActionNG = new ActionFactory(DataProvider).CreateAction("SMTNG");
-                                            ((Simulation)ngProductInfo.LastSimulation).ProductStatus = tempStatus;
-                                            messages.AddMessages(((IAction)(IActionWithStatus)iActionNG).Execute(new TSActionEventArgs("NG",
+                                            ngProductInfo.LastSimulation.ProductStatus = tempStatus;
+                                            messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                                         tSN, FunLib.CleanString(iOperator.ToUpper()),
                                                         FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, ErrorDesc)));
                                             if (messages.IsSuccess())
                                             {
-                                                ((IDomainTransaction)DataProvider).CommitTransaction();
+                                                DataProvider.CommitTransaction();
                                                 DisposeConn();
                                                 return true;
                                             }
                                             else
                                             {
-                                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                                DataProvider.RollbackTransaction();
                                                 if (messages.Objects(0) != null)
                                                 {
                                                     try
@@ -1869,7 +1868,7 @@ namespace SydaDor.eMES.DLLService
                             }
                             catch (Exception ex)
                             {
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 oErrMessage = ex.Message;
                                 DisposeConn();
                                 return false;
@@ -1897,11 +1896,11 @@ namespace SydaDor.eMES.DLLService
                         }
                         if (((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation != null)
                         {
-                            object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode, tSN);
+                            object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode, tSN);
                             if (objIMEI != null)
                             {
                                 _iMEI = (objIMEI as MO2IMEI).IMEI1;
-                                object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode);
+                                object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode);
                                 if (objTransfer != null)
                                 {
                                     if (!(objTransfer as OnWIPCardTransfer).TranslateCard.Equals(tSN))
@@ -1918,8 +1917,8 @@ namespace SydaDor.eMES.DLLService
                                 DisposeConn();
                                 return false;
                             }
-                            string HisMo = ((Simulation)productInfo.LastSimulation).MOCode;
-                            string StnMo = ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode;
+                            string HisMo = productInfo.LastSimulation.MOCode;
+                            string StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
                             if (string.Compare(HisMo, StnMo, true) == 0)
                             {
                                 // Ismove is true when the history work order and the current one
@@ -1932,14 +1931,14 @@ namespace SydaDor.eMES.DLLService
                                 Ismove = false;
                             }
 
-                            liRunningcardSequence = (int)((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).RunningCardSequence;
+                            liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
                         }
                         //创建OnWIPTransfer
                         olDB.CreateNewOnWIPCardTransfer();
 
                         ConvertCardActionEventArgs tempData = new ConvertCardActionEventArgs("CONVERT",
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
+                                productInfo.LastSimulation.RunningCard,
+                                productInfo.LastSimulation.RunningCard,
                                 FunLib.CleanString(iOperator.ToUpper()),//作业员
                                 FunLib.CleanString(iResCode.ToUpper()),//资源代码
                                 productInfo,//产品信息
@@ -1952,14 +1951,14 @@ namespace SydaDor.eMES.DLLService
                         messages = OnLineHelper.GetIDInfo(tSN);
                         if (messages.IsSuccess())
                         {
-                            ((IDomainTransaction)DataProvider).BeginTransaction();
+                            DataProvider.BeginTransaction();
                             try
                             {
                                 IAction iAction = new ActionFactory(DataProvider).CreateAction("CONVERT");
                                 messages.AddMessages(iAction.Execute(tempData));
                                 if (!messages.IsSuccess())
                                 {
-                                    ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                    DataProvider.RollbackTransaction();
                                     if (messages.Objects(0) != null)
                                     {
                                         try
@@ -1998,12 +1997,12 @@ namespace SydaDor.eMES.DLLService
                                 }
                                 else
                                 {
-                                    ((IDomainTransaction)DataProvider).CommitTransaction();
+                                    DataProvider.CommitTransaction();
                                 }
                             }
                             catch (Exception)
                             {
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 if (messages.Objects(0) != null)
                                 {
                                     try
@@ -2089,13 +2088,13 @@ namespace SydaDor.eMES.DLLService
                     if (FunLib.CleanString(iResult).ToUpper().Equals("OK"))
                     {
                         //OK CHECK&GOOD
-                        ((IDomainTransaction)DataProvider).BeginTransaction();
+                        DataProvider.BeginTransaction();
                         try
                         {
                             if (productInfo.LastSimulation == null)
                             {
                                 oErrMessage = "SN_NO_Simulation_Records";
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 DisposeConn();
                                 return false;
                             }
@@ -2110,13 +2109,13 @@ namespace SydaDor.eMES.DLLService
                                 new ActionEventArgs("GOOD", tSN, FunLib.CleanString(iOperator.ToUpper()), FunLib.CleanString(iResCode.ToUpper()), productInfo), actionCheckStatus));
                                 if (messages.IsSuccess())
                                 {
-                                    ((IDomainTransaction)DataProvider).CommitTransaction();
+                                    DataProvider.CommitTransaction();
                                     DisposeConn();
                                     return true;
                                 }
                                 else
                                 {
-                                    ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                    DataProvider.RollbackTransaction();
                                     if (messages.Objects(0) != null)
                                     {
                                         try
@@ -2157,7 +2156,7 @@ namespace SydaDor.eMES.DLLService
                         }
                         catch (Exception ex)
                         {
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             oErrMessage = ex.Message;
                             DisposeConn();
                             return false;
@@ -2166,10 +2165,9 @@ namespace SydaDor.eMES.DLLService
                     if (FunLib.CleanString(iResult).ToUpper().Equals("NG"))
                     {
                         //NG
-                        OleExec clx = new OleExec(DataProvider);
                         try
                         {
-                            ((IDomainTransaction)DataProvider).BeginTransaction();
+                            DataProvider.BeginTransaction();
                             messages = OnLineHelper.GetIDInfo(tSN);
                             // The second assignment reads the same value again and changes
                             // nothing.
@@ -2178,7 +2176,7 @@ namespace SydaDor.eMES.DLLService
                             if (ngProductInfo.LastSimulation == null)
                             {
                                 oErrMessage = "SN_NO_Simulation_Records";
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 DisposeConn();
                                 return false;
                             }
@@ -2188,18 +2186,18 @@ namespace SydaDor.eMES.DLLService
                                 IAction iActionNG = new ActionFactory(DataProvider).CreateAction("SMTNG");
                                 // The NG action gets the group-qualified error codes and
                                 // ErrorDesc, which holds the station's original code text.
-                                messages.AddMessages(((IAction)(IActionWithStatus)iActionNG).Execute(new TSActionEventArgs("NG",
+                                messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                             tSN, FunLib.CleanString(iOperator.ToUpper()),
                                             FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, ErrorDesc)));
                                 if (messages.IsSuccess())
                                 {
-                                    ((IDomainTransaction)DataProvider).CommitTransaction();
+                                    DataProvider.CommitTransaction();
                                     DisposeConn();
                                     return true;
                                 }
                                 else
                                 {
-                                    ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                    DataProvider.RollbackTransaction();
                                     if (messages.Objects(0) != null)
                                     {
                                         try
@@ -2248,7 +2246,7 @@ namespace SydaDor.eMES.DLLService
                         }
                         catch (Exception ex)
                         {
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             oErrMessage = ex.Message;
                             DisposeConn();
                             return false;
@@ -2396,7 +2394,7 @@ namespace SydaDor.eMES.DLLService
                 //检查NG代码在MES中是否存在
                 if (FunLib.CleanString(iResult.ToUpper()).Equals("NG"))
                 {
-                    string _ModelCode = ((Simulation)productInfo.LastSimulation).ModelCode;
+                    string _ModelCode = productInfo.LastSimulation.ModelCode;
                     // Starts true here, unlike the other overload. GetErrorInfor always assigns
                     // it, so the starting value has no effect.
                     bool _result = true;
@@ -2421,8 +2419,8 @@ namespace SydaDor.eMES.DLLService
 
                 try
                 {
-                    object objTraveler = itemFacade.GetItemRoute2Operation(((Simulation)productInfo.LastSimulation).ItemCode.ToUpper(),
-                        ((Simulation)productInfo.LastSimulation).RouteCode.ToUpper(), ThisResCodeOPCode);
+                    object objTraveler = itemFacade.GetItemRoute2Operation(productInfo.LastSimulation.ItemCode.ToUpper(),
+                        productInfo.LastSimulation.RouteCode.ToUpper(), ThisResCodeOPCode);
 
                     if (objTraveler != null && !string.IsNullOrEmpty((objTraveler as SydaDor.eMES.Domain.MOModel.ItemRoute2OP).OPControl))
                     {
@@ -2454,11 +2452,11 @@ namespace SydaDor.eMES.DLLService
                             }
                             if (((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation != null)
                             {
-                                object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode, tSN);
+                                object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode, tSN);
                                 if (objIMEI != null)
                                 {
                                     _iMEI = (objIMEI as MO2IMEI).IMEI1;
-                                    object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode);
+                                    object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode);
                                     if (objTransfer != null && !(objTransfer as OnWIPCardTransfer).TranslateCard.Equals(tSN))
                                     {
                                         oErrMessage = "IMEI_And_TSN_Relationship_Does_Not_Exist";
@@ -2472,26 +2470,26 @@ namespace SydaDor.eMES.DLLService
                                     DisposeConn();
                                     return false;
                                 }
-                                string HisMo = ((Simulation)productInfo.LastSimulation).MOCode;
-                                string StnMo = ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode;
+                                string HisMo = productInfo.LastSimulation.MOCode;
+                                string StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
                                 // Same rule as in the other overload: work orders equal ignoring
                                 // case set the merge flag.
                                 Ismove = string.Compare(HisMo, StnMo, true) == 0;
-                                liRunningcardSequence = (int)((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).RunningCardSequence;
+                                liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
                             }
 
                             //创建OnWIPTransfer
                             olDB.CreateNewOnWIPCardTransfer();
                             if (string.IsNullOrEmpty(productInfo.LastSimulation.NextOPCode) || string.IsNullOrEmpty(productInfo.LastSimulation.NextRouteCode))
                             {
-                                productInfo.LastSimulation.NextOPCode = ((Simulation)productInfo.LastSimulation).OPCode;
-                                productInfo.LastSimulation.NextRouteCode = ((Simulation)productInfo.LastSimulation).RouteCode;
+                                productInfo.LastSimulation.NextOPCode = productInfo.LastSimulation.OPCode;
+                                productInfo.LastSimulation.NextRouteCode = productInfo.LastSimulation.RouteCode;
                             }
-                            string tempStatus = ((Simulation)productInfo.LastSimulation).ProductStatus;
+                            string tempStatus = productInfo.LastSimulation.ProductStatus;
                             //参考ConvertCard
                             ConvertCardActionEventArgs tempData = new ConvertCardActionEventArgs("CONVERT",
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
+                                productInfo.LastSimulation.RunningCard,
+                                productInfo.LastSimulation.RunningCard,
                                 iOperator.ToUpper(),
                                 iResCode.ToUpper(),
                                 productInfo,
@@ -2505,14 +2503,14 @@ namespace SydaDor.eMES.DLLService
                             {
                                 if (messages.IsSuccess())
                                 {
-                                    ((IDomainTransaction)DataProvider).BeginTransaction();
+                                    DataProvider.BeginTransaction();
                                     //IDMERGE ，DLL 做过NG 不能在提交OK资料问题的处理
-                                    if (((Simulation)productInfo.LastSimulation).OPCode == ThisResCodeOPCode &&
+                                    if (productInfo.LastSimulation.OPCode == ThisResCodeOPCode &&
                                         FunLib.CleanString(iResult.ToUpper()).Equals("OK") &&
-                                        ((Simulation)productInfo.LastSimulation).ProductStatus.Equals("GOOD"))
+                                        productInfo.LastSimulation.ProductStatus.Equals("GOOD"))
                                     {
                                         oErrMessage = ("CS_RepeatCollect_OnOneOP  CS_Param_ID :") + tSN;
-                                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                        DataProvider.RollbackTransaction();
                                         DisposeConn();
                                         return false;
                                     }
@@ -2521,7 +2519,7 @@ namespace SydaDor.eMES.DLLService
                                     messages.AddMessages(iAction.Execute(tempData));
                                     if (!messages.IsSuccess())
                                     {
-                                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                        DataProvider.RollbackTransaction();
                                         if (messages.Objects(0) != null)
                                         {
                                             try
@@ -2566,23 +2564,23 @@ namespace SydaDor.eMES.DLLService
                                         if (productInfo.LastSimulation == null)
                                         {
                                             oErrMessage = "SN_NO_Simulation_Records";
-                                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                            DataProvider.RollbackTransaction();
                                             DisposeConn();
                                             return false;
                                         }
                                         messages = OnLineHelper.GetIDInfo(tSN);
                                         actionCheckStatus.ProductInfo = productInfo;
                                         IAction iActionGood = new ActionFactory(DataProvider).CreateAction("GOOD");
-                                        ((Simulation)productInfo.LastSimulation).ProductStatus = tempStatus;
+                                        productInfo.LastSimulation.ProductStatus = tempStatus;
                                         messages.AddMessages(((IActionWithStatus)iActionGood).Execute(
                                             new ActionEventArgs("GOOD", tSN, FunLib.CleanString(iOperator.ToUpper()), FunLib.CleanString(iResCode.ToUpper()), productInfo), actionCheckStatus));
                                         if (messages.IsSuccess())
                                         {
-                                            ((IDomainTransaction)DataProvider).CommitTransaction();
+                                            DataProvider.CommitTransaction();
                                             DisposeConn();
                                             return true;
                                         }
-                                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                        DataProvider.RollbackTransaction();
                                         if (messages.Objects(0) != null)
                                         {
                                             try
@@ -2622,7 +2620,6 @@ namespace SydaDor.eMES.DLLService
                                     if (FunLib.CleanString(iResult).ToUpper().Equals("NG"))
                                     {
                                         //NG
-                                        OleExec clx = new OleExec(DataProvider);
                                         OnLineHelper = new ActionOnLineHelper(DataProvider);
                                         messages = OnLineHelper.GetIDInfo(tSN);
                                         ProductInfo ngProductInfo = (ProductInfo)((object[])messages.GetData().Values)[0];
@@ -2630,25 +2627,25 @@ namespace SydaDor.eMES.DLLService
                                         if (ngProductInfo.LastSimulation == null)
                                         {
                                             oErrMessage = "SN_NO_Simulation_Records";
-                                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                            DataProvider.RollbackTransaction();
                                             DisposeConn();
                                             return false;
                                         }
                                         messages = OnLineHelper.GetIDInfo(tSN);
                                         IAction iActionNG = new ActionFactory(DataProvider).CreateAction("SMTNG");
-                                        ((Simulation)ngProductInfo.LastSimulation).ProductStatus = tempStatus;
+                                        ngProductInfo.LastSimulation.ProductStatus = tempStatus;
                                         // The memo goes where the other overload passes the
                                         // original error code text.
-                                        messages.AddMessages(((IAction)(IActionWithStatus)iActionNG).Execute(new TSActionEventArgs("NG",
+                                        messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                                     tSN, FunLib.CleanString(iOperator.ToUpper()),
                                                     FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, iTSMemo)));
                                         if (messages.IsSuccess())
                                         {
-                                            ((IDomainTransaction)DataProvider).CommitTransaction();
+                                            DataProvider.CommitTransaction();
                                             DisposeConn();
                                             return true;
                                         }
-                                        ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                        DataProvider.RollbackTransaction();
                                         if (messages.Objects(0) != null)
                                         {
                                             try
@@ -2724,7 +2721,7 @@ namespace SydaDor.eMES.DLLService
                             }
                             catch (Exception ex)
                             {
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 oErrMessage = ex.Message;
                                 DisposeConn();
                                 return false;
@@ -2747,11 +2744,11 @@ namespace SydaDor.eMES.DLLService
                         }
                         if (((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation != null)
                         {
-                            object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode, tSN);
+                            object objIMEI = MoFacade.GetIMEIByMoCodeAndTSN(((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode, tSN);
                             if (objIMEI != null)
                             {
                                 _iMEI = (objIMEI as MO2IMEI).IMEI1;
-                                object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode);
+                                object objTransfer = olDB.GetOnWIPCardTransferBy(_iMEI, ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode);
                                 if (objTransfer != null && !(objTransfer as OnWIPCardTransfer).TranslateCard.Equals(tSN))
                                 {
                                     oErrMessage = "IMEI_And_TSN_Relationship_Does_Not_Exist";
@@ -2765,17 +2762,17 @@ namespace SydaDor.eMES.DLLService
                                 DisposeConn();
                                 return false;
                             }
-                            string HisMo = ((Simulation)productInfo.LastSimulation).MOCode;
-                            string StnMo = ((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).MOCode;
+                            string HisMo = productInfo.LastSimulation.MOCode;
+                            string StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
                             Ismove = string.Compare(HisMo, StnMo, true) == 0;
-                            liRunningcardSequence = (int)((Simulation)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation).RunningCardSequence;
+                            liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
                         }
                         //创建OnWIPTransfer
                         olDB.CreateNewOnWIPCardTransfer();
 
                         ConvertCardActionEventArgs tempData = new ConvertCardActionEventArgs("CONVERT",
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
-                                ((Simulation)productInfo.LastSimulation).RunningCard,
+                                productInfo.LastSimulation.RunningCard,
+                                productInfo.LastSimulation.RunningCard,
                                 FunLib.CleanString(iOperator.ToUpper()),//作业员
                                 FunLib.CleanString(iResCode.ToUpper()),//资源代码
                                 productInfo,//产品信息
@@ -2787,18 +2784,18 @@ namespace SydaDor.eMES.DLLService
                         messages = OnLineHelper.GetIDInfo(tSN);
                         if (messages.IsSuccess())
                         {
-                            ((IDomainTransaction)DataProvider).BeginTransaction();
+                            DataProvider.BeginTransaction();
                             try
                             {
                                 IAction iAction = new ActionFactory(DataProvider).CreateAction("CONVERT");
                                 messages.AddMessages(iAction.Execute(tempData));
                                 if (messages.IsSuccess())
                                 {
-                                    ((IDomainTransaction)DataProvider).CommitTransaction();
+                                    DataProvider.CommitTransaction();
                                 }
                                 else
                                 {
-                                    ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                    DataProvider.RollbackTransaction();
                                     if (messages.Objects(0) != null)
                                     {
                                         try
@@ -2838,7 +2835,7 @@ namespace SydaDor.eMES.DLLService
                             }
                             catch (Exception)
                             {
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 if (messages.Objects(0) != null)
                                 {
                                     try
@@ -2920,13 +2917,13 @@ namespace SydaDor.eMES.DLLService
                     if (FunLib.CleanString(iResult).ToUpper().Equals("OK"))
                     {
                         //OK CHECK&GOOD
-                        ((IDomainTransaction)DataProvider).BeginTransaction();
+                        DataProvider.BeginTransaction();
                         try
                         {
                             if (productInfo.LastSimulation == null)
                             {
                                 oErrMessage = "SN_NO_Simulation_Records";
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 DisposeConn();
                                 return false;
                             }
@@ -2937,11 +2934,11 @@ namespace SydaDor.eMES.DLLService
                                 new ActionEventArgs("GOOD", tSN, FunLib.CleanString(iOperator.ToUpper()), FunLib.CleanString(iResCode.ToUpper()), productInfo), actionCheckStatus));
                             if (messages.IsSuccess())
                             {
-                                ((IDomainTransaction)DataProvider).CommitTransaction();
+                                DataProvider.CommitTransaction();
                                 DisposeConn();
                                 return true;
                             }
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             if (messages.Objects(0) != null)
                             {
                                 try
@@ -2980,7 +2977,7 @@ namespace SydaDor.eMES.DLLService
                         }
                         catch (Exception ex)
                         {
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             oErrMessage = ex.Message;
                             DisposeConn();
                             return false;
@@ -2989,32 +2986,31 @@ namespace SydaDor.eMES.DLLService
                     if (FunLib.CleanString(iResult).ToUpper().Equals("NG"))
                     {
                         //NG
-                        OleExec clx = new OleExec(DataProvider);
                         try
                         {
-                            ((IDomainTransaction)DataProvider).BeginTransaction();
+                            DataProvider.BeginTransaction();
                             messages = OnLineHelper.GetIDInfo(tSN);
                             ProductInfo ngProductInfo = (ProductInfo)((object[])messages.GetData().Values)[0];
                             ngProductInfo = (ProductInfo)((object[])messages.GetData().Values)[0];
                             if (ngProductInfo.LastSimulation == null)
                             {
                                 oErrMessage = "SN_NO_Simulation_Records";
-                                ((IDomainTransaction)DataProvider).RollbackTransaction();
+                                DataProvider.RollbackTransaction();
                                 DisposeConn();
                                 return false;
                             }
                             messages = OnLineHelper.GetIDInfo(tSN);
                             IAction iActionNG = new ActionFactory(DataProvider).CreateAction("SMTNG");
-                            messages.AddMessages(((IAction)(IActionWithStatus)iActionNG).Execute(new TSActionEventArgs("NG",
+                            messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                         tSN, FunLib.CleanString(iOperator.ToUpper()),
                                         FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, iTSMemo)));
                             if (messages.IsSuccess())
                             {
-                                ((IDomainTransaction)DataProvider).CommitTransaction();
+                                DataProvider.CommitTransaction();
                                 DisposeConn();
                                 return true;
                             }
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             if (messages.Objects(0) != null)
                             {
                                 try
@@ -3060,7 +3056,7 @@ namespace SydaDor.eMES.DLLService
                         }
                         catch (Exception ex)
                         {
-                            ((IDomainTransaction)DataProvider).RollbackTransaction();
+                            DataProvider.RollbackTransaction();
                             oErrMessage = ex.Message;
                             DisposeConn();
                             return false;
@@ -3148,7 +3144,7 @@ namespace SydaDor.eMES.DLLService
             // directly.
             string s_sql = string.Format(" select count(*) from tblts where rcard='{0}' and rcardseq={1} and mocode='{2}' and tsstatus in ('{3}','{4}')",
                 (rcard ?? string.Empty).Replace("'", "''"), rcardseq, (mocode ?? string.Empty).Replace("'", "''"), "tsstatus_scrap", "tsstatus_split");
-            if (((IDomainQuery)DataProvider).GetCount(new SQLCondition(s_sql)) > 0)
+            if (DataProvider.GetCount(new SQLCondition(s_sql)) > 0)
             {
                 //报废/分割
                 return true;
