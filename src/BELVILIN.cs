@@ -320,17 +320,17 @@ namespace SydaDor.eMES.DLLService
                 }
                 else
                 {
-                    QcnDomain simlock = new QcnDomain();
+                    QcnDomain qcnDomain = new QcnDomain();
                     // Values are trimmed and upper-cased so lookups in GetFileNameByImeiOrTsn and
                     // CheckCPUID match stored rows.
-                    simlock.SN = iSN.Trim().ToUpper();
-                    simlock.FileName = iFileName.Trim().ToUpper();
+                    qcnDomain.SN = iSN.Trim().ToUpper();
+                    qcnDomain.FileName = iFileName.Trim().ToUpper();
                     // A blank opcode is stored as null, not as an empty string.
-                    simlock.Opcode = (iOpcode == null || iOpcode.Trim() == "") ? null : iOpcode.Trim().ToUpper();
+                    qcnDomain.Opcode = (iOpcode == null || iOpcode.Trim() == "") ? null : iOpcode.Trim().ToUpper();
                     DBDateTime dbDateTime = FormatHelper.GetNowDBDateTime(DataProvider);
-                    simlock.MDATE = dbDateTime.DBDate;
-                    simlock.MTIME = dbDateTime.DBTime;
-                    DataProvider.Insert(simlock);
+                    qcnDomain.MDATE = dbDateTime.DBDate;
+                    qcnDomain.MTIME = dbDateTime.DBTime;
+                    DataProvider.Insert(qcnDomain);
                 }
             }
             catch (Exception ex)
@@ -553,13 +553,13 @@ namespace SydaDor.eMES.DLLService
         }
 
         /// <summary>
-        /// Pass is copied into pay and then cleared, so later code reads only pay. Records OK or NG
-        /// against the SN found for this CPUID; an NG carries "NG" as its error text.
+        /// Pass is copied into passed and then cleared, so later code reads only passed. Records OK
+        /// or NG against the SN found for this CPUID; an NG carries "NG" as its error text.
         /// </summary>
         public bool SaveDataByCPUID(string CPUID, bool Pass, out string oMsg)
         {
             LogTest(string.Format("SaveDataByCPUID:start"));
-            bool pay = Pass;
+            bool passed = Pass;
             Pass = false;
             oMsg = string.Empty;
             bool flag = true;
@@ -597,7 +597,7 @@ namespace SydaDor.eMES.DLLService
             // itself failed.
             if (flag && sn != null && sn.Trim() != "")
             {
-                if (pay)
+                if (passed)
                 {
                     flag = m_MESHelper.SetMobileData(sn, resource, userName, "OK", "", out oMsg);
                 }

@@ -1368,7 +1368,7 @@ namespace SydaDor.eMES.DLLService
                 string _iMEI = string.Empty;
                 int liRunningcardSequence = 0;
                 oErrMessage = string.Empty;
-                bool Ismove=false;
+                bool isMerge=false;
                 string strOPActivity = string.Empty;
                 string ThisResCodeOPCode = string.Empty;
 
@@ -1486,15 +1486,15 @@ namespace SydaDor.eMES.DLLService
                 }
 
                 //检查NG代码在MES中是否存在
-                object[] _ngsScarp = null;
+                object[] _ngErrorCodes = null;
                 if (FunLib.CleanString(iResult.ToUpper()).Equals("NG"))
                 {
                     string _ModelCode = productInfo.LastSimulation.ModelCode;
                     bool _result = false;
                     // The codes must also belong to an error code group for the unit's model. The
                     // resulting group pairs are passed to the NG action later.
-                    _ngsScarp = GetErrorInfor(FunLib.CleanString(iErrCode).ToUpper(), _ModelCode, out _result);
-                    if (!_result && _ngsScarp == null)
+                    _ngErrorCodes = GetErrorInfor(FunLib.CleanString(iErrCode).ToUpper(), _ModelCode, out _result);
+                    if (!_result && _ngErrorCodes == null)
                     {
                         oErrMessage = "ErrorCodeGroup_Is_Not_Exist_IN_MES";
                         DisposeConn();
@@ -1778,7 +1778,7 @@ namespace SydaDor.eMES.DLLService
                                             ngProductInfo.LastSimulation.ProductStatus = tempStatus;
                                             messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                                         tSN, FunLib.CleanString(iOperator.ToUpper()),
-                                                        FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, ErrorDesc)));
+                                                        FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngErrorCodes, null, ErrorDesc)));
                                             if (messages.IsSuccess())
                                             {
                                                 DataProvider.CommitTransaction();
@@ -1921,14 +1921,14 @@ namespace SydaDor.eMES.DLLService
                             string StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
                             if (string.Compare(HisMo, StnMo, true) == 0)
                             {
-                                // Ismove is true when the history work order and the current one
+                                // isMerge is true when the history work order and the current one
                                 // are equal ignoring case. It is passed as the merge flag of the
                                 // conversion.
-                                Ismove = true;
+                                isMerge = true;
                             }
                             else
                             {
-                                Ismove = false;
+                                isMerge = false;
                             }
 
                             liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
@@ -1944,7 +1944,7 @@ namespace SydaDor.eMES.DLLService
                                 productInfo,//产品信息
                                 _iMEI,
                                 "idmergetype_idmerge",
-                                Ismove,
+                                isMerge,
                                 liRunningcardSequence,
                                 true);
                         //重新载入.会自动执行转站,否:则抛异常.
@@ -2188,7 +2188,7 @@ namespace SydaDor.eMES.DLLService
                                 // ErrorDesc, which holds the station's original code text.
                                 messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                             tSN, FunLib.CleanString(iOperator.ToUpper()),
-                                            FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, ErrorDesc)));
+                                            FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngErrorCodes, null, ErrorDesc)));
                                 if (messages.IsSuccess())
                                 {
                                     DataProvider.CommitTransaction();
@@ -2289,8 +2289,8 @@ namespace SydaDor.eMES.DLLService
                 string _iMEI = string.Empty;
                 int liRunningcardSequence = 0;
                 oErrMessage = string.Empty;
-                bool Ismove = false;
-                object[] _ngsScarp = null;
+                bool isMerge = false;
+                object[] _ngErrorCodes = null;
                 string ThisResCodeOPCode = string.Empty;
                 string strOPActivity = string.Empty;
 
@@ -2398,8 +2398,8 @@ namespace SydaDor.eMES.DLLService
                     // Starts true here, unlike the other overload. GetErrorInfor always assigns
                     // it, so the starting value has no effect.
                     bool _result = true;
-                    _ngsScarp = GetErrorInfor(FunLib.CleanString(iErrCode).ToUpper(), _ModelCode, out _result);
-                    if (!_result && _ngsScarp == null)
+                    _ngErrorCodes = GetErrorInfor(FunLib.CleanString(iErrCode).ToUpper(), _ModelCode, out _result);
+                    if (!_result && _ngErrorCodes == null)
                     {
                         oErrMessage = "ErrorCodeGroup_Is_Not_Exist_IN_MES";
                         DisposeConn();
@@ -2474,7 +2474,7 @@ namespace SydaDor.eMES.DLLService
                                 string StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
                                 // Same rule as in the other overload: work orders equal ignoring
                                 // case set the merge flag.
-                                Ismove = string.Compare(HisMo, StnMo, true) == 0;
+                                isMerge = string.Compare(HisMo, StnMo, true) == 0;
                                 liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
                             }
 
@@ -2495,7 +2495,7 @@ namespace SydaDor.eMES.DLLService
                                 productInfo,
                                 _iMEI.ToUpper(),
                                 "idmergetype_idmerge",
-                                Ismove,
+                                isMerge,
                                 liRunningcardSequence,
                                 true);
                             messages = OnLineHelper.GetIDInfo(tSN);
@@ -2638,7 +2638,7 @@ namespace SydaDor.eMES.DLLService
                                         // original error code text.
                                         messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                                     tSN, FunLib.CleanString(iOperator.ToUpper()),
-                                                    FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, iTSMemo)));
+                                                    FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngErrorCodes, null, iTSMemo)));
                                         if (messages.IsSuccess())
                                         {
                                             DataProvider.CommitTransaction();
@@ -2764,7 +2764,7 @@ namespace SydaDor.eMES.DLLService
                             }
                             string HisMo = productInfo.LastSimulation.MOCode;
                             string StnMo = ((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.MOCode;
-                            Ismove = string.Compare(HisMo, StnMo, true) == 0;
+                            isMerge = string.Compare(HisMo, StnMo, true) == 0;
                             liRunningcardSequence = (int)((ProductInfo)((object[])messages.GetData().Values)[0]).LastSimulation.RunningCardSequence;
                         }
                         //创建OnWIPTransfer
@@ -2778,7 +2778,7 @@ namespace SydaDor.eMES.DLLService
                                 productInfo,//产品信息
                                 _iMEI,
                                 "idmergetype_idmerge",
-                                Ismove,
+                                isMerge,
                                 liRunningcardSequence,
                                 true);
                         messages = OnLineHelper.GetIDInfo(tSN);
@@ -3003,7 +3003,7 @@ namespace SydaDor.eMES.DLLService
                             IAction iActionNG = new ActionFactory(DataProvider).CreateAction("SMTNG");
                             messages.AddMessages(iActionNG.Execute(new TSActionEventArgs("NG",
                                         tSN, FunLib.CleanString(iOperator.ToUpper()),
-                                        FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngsScarp, null, iTSMemo)));
+                                        FunLib.CleanString(iResCode.ToUpper()), ngProductInfo, _ngErrorCodes, null, iTSMemo)));
                             if (messages.IsSuccess())
                             {
                                 DataProvider.CommitTransaction();
