@@ -558,7 +558,7 @@ namespace SydaDor.eMES.DLLService
         /// </summary>
         public bool SaveDataByCPUID(string CPUID, bool Pass, out string oMsg)
         {
-            LogTest(string.Format("SaveDataByCPUID:start"));
+            LogTest("SaveDataByCPUID:start");
             bool passed = Pass;
             Pass = false;
             oMsg = string.Empty;

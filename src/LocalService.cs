@@ -49,7 +49,7 @@ namespace SydaDor.eMES.DLLService
             // Values longer than 254 characters come back truncated, since one slot goes to the
             // terminating null.
             int Size = 255;
-            System.Text.StringBuilder temp = new System.Text.StringBuilder(255);
+            System.Text.StringBuilder temp = new System.Text.StringBuilder(Size);
             // "ERROR..." is the default returned when the key is missing, which ReadIni turns into
             // null. A stored value that is literally "ERROR..." also yields null.
             GetPrivateProfileString(Section, Key, "ERROR...", temp, Size, FilePath);

@@ -16,8 +16,8 @@ namespace SydaDor.eMES.Common
     public class GlobalVariables
     {
         /// <summary>
-        /// Set by the jobs from the resource's organization; what the actions write carries the
-        /// first one's id.
+        /// Set by the station calls from the resource's organization; what the actions write
+        /// carries the first one's id.
         /// </summary>
         public static List<Organization> CurrentOrganizations = new List<Organization>();
 

@@ -11,7 +11,7 @@ namespace UserControl
     }
 
     /// <summary>
-    /// One message of a job: an error with a body key or an exception, or data in Values.
+    /// One message of a call: an error with a body key or an exception, or data in Values.
     /// </summary>
     public class Message
     {
